@@ -22,6 +22,7 @@ namespace ZALVEVIK
                 return;
             }
             
+            CostComp.ApplyCost();
             Map map = parent.pawn.Map;
             // The position is read before splitting, because splitting off the whole stack of
             // exactly 50 takes the original thing off the map.
