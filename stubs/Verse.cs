@@ -421,11 +421,12 @@ namespace Verse
     {
         public List<Hediff> hediffs = new List<Hediff>();
         public Hediff GetFirstHediffOfDef(HediffDef def) => hediffs.FirstOrDefault(h => h.def == def);
-        public bool PartIsMissing(BodyPartRecord part) => hediffs.Any(h => h is Hediff_MissingPart && h.Part == part);
+        public bool PartIsMissing(BodyPartRecord part) =>
+            part != null && (hediffs.Any(h => h is Hediff_MissingPart && h.Part == part) || PartIsMissing(part.parent));
         public IEnumerable<BodyPartRecord> GetNotMissingParts() => BodyPartRecord.HumanlikeBody.AllParts.Where(p => !PartIsMissing(p));
 
         public List<Hediff_MissingPart> GetMissingPartsCommonAncestors() =>
-            hediffs.OfType<Hediff_MissingPart>().Where(h => h.Part.parent == null || !PartIsMissing(h.Part.parent)).ToList();
+            hediffs.OfType<Hediff_MissingPart>().Where(h => !PartIsMissing(h.Part.parent)).ToList();
     }
 
     public class Pawn_HealthTracker
