@@ -152,10 +152,10 @@ public class GameSession
     static void Status(Pawn p)
     {
         var energy = p.genes.GetFirstGeneOfType<ZALVEVIK.Gene_CorpseEnergy>();
-        Console.WriteLine($"{p.LabelShort} ({p.kindDef}) {(p.Dead ? "dead" : p.Downed ? "downed" : "alive")} at {p.Position}, xenotype {p.genes.Xenotype}, " +
+        Console.WriteLine($"{p.LabelShort} ({p.kindDef}) {(p.Dead ? "dead" : p.Downed ? "downed" : "alive")} at {p.Position}, xenotype {p.genes.Xenotype?.defName ?? "none"}, " +
             $"genes [{string.Join(", ", p.genes.GenesListForReading.Select(g => g.def))}]{(energy != null ? $", energy {energy.energy:0.##}, stage {energy.stage}" : "")}\n" +
             $"  hediffs [{string.Join(", ", p.health.hediffSet.hediffs.Select(h => $"{h.def} {h.Severity:0.##} {h.Part?.Label}{(h is Hediff_Injury i && i.IsPermanent() ? " scar" : "")}"))}]" +
-            $", traits [{string.Join(", ", p.story.traits.allTraits.Select(t => t.def))}], mental state {p.MentalStateDef}, job {p.CurJob?.def} {p.CurJob?.targetA.Thing?.LabelShort}");
+            $", traits [{string.Join(", ", p.story.traits.allTraits.Select(t => t.def))}], mental state {p.MentalStateDef?.defName ?? "none"}, job {p.CurJob?.def.defName ?? "none"} {p.CurJob?.targetA.Thing?.LabelShort}");
     }
 }
 
