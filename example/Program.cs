@@ -24,8 +24,8 @@ public class GameSession
     public Thing Thing(string name)
     {
         Thing thing = named.TryGetValue(name, out Thing t) ? t : map.things.FirstOrDefault(x => x.LabelShort == name);
-        if (thing is Pawn p && p.Dead) return p.Corpse;
-        return thing ?? throw new ArgumentException("no thing named " + name);
+        if (thing is Pawn p && p.Dead) thing = p.Corpse;
+        return thing?.Spawned == true ? thing : throw new ArgumentException("nothing on the map named " + name);
     }
 
     public Pawn Pawn(string name, bool alive = true)
@@ -82,11 +82,12 @@ public class GameSession
                 Thing target = a.Length > 3 ? Thing(a[3]) : caster;
                 if (ability.GizmoDisabled(out string reason)) Console.WriteLine("disabled: " + reason);
                 else if (!ability.CanApplyOn(target)) Console.WriteLine($"cannot apply to {target.LabelShort}");
-                else { ability.Activate(target, target); Console.WriteLine($"cast {a[2]} at {target.LabelShort}"); }
+                else Console.WriteLine(ability.Activate(target, target) ? $"cast {a[2]} at {target.LabelShort}" : $"cannot cast {a[2]}");
                 break;
             case "use": // use <pawn> <item>
                 Pawn user = Pawn(a[1]);
                 var effects = ((ThingWithComps)Thing(a[2])).comps.OfType<CompUseEffect>().ToList();
+                if (effects.Count == 0) throw new ArgumentException(a[2] + " has no use effect");
                 AcceptanceReport refusal = effects.Select(c => c.CanBeUsedBy(user)).FirstOrDefault(r => !r.Accepted);
                 if (refusal.Reason != null) Console.WriteLine("refused: " + refusal.Reason);
                 else effects.ForEach(c => c.DoEffect(user));
@@ -139,6 +140,9 @@ public class GameSession
                     saved.health.hediffSet.hediffs[i] = loaded;
                 }
                 Console.WriteLine($"{saved.LabelShort} saved and loaded");
+                break;
+            case "things":
+                foreach (Thing t in map.things) Console.WriteLine($"{t.LabelShort}: {t.stackCount} x {t.def.defName} at {t.Position}");
                 break;
             case "status":
                 Status(Pawn(a[1], false));

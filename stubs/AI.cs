@@ -49,7 +49,7 @@ namespace Verse.AI
         public JobDef def;
         public LocalTargetInfo targetA;
         public bool killIncappedTarget;
-        public int expiryInterval = -1;
+        public int expiryInterval = -1, startTick;
         public LocalTargetInfo GetTarget(TargetIndex ind) => ind == TargetIndex.A ? targetA : default;
     }
 
@@ -68,6 +68,7 @@ namespace Verse.AI
         public bool TryTakeOrderedJob(Job job, JobTag? tag = JobTag.Misc, bool requestQueueing = false)
         {
             curJob = job;
+            job.startTick = Find.TickManager.TicksGame;
             return true;
         }
     }

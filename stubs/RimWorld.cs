@@ -168,6 +168,7 @@ namespace RimWorld
 
         public bool Activate(LocalTargetInfo target, LocalTargetInfo dest)
         {
+            if (!comps.All(c => c.CanCast)) return false;
             foreach (CompAbilityEffect effect in comps.OfType<CompAbilityEffect>()) effect.Apply(target, dest);
             return true;
         }

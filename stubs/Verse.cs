@@ -296,6 +296,7 @@ namespace Verse
 
         public void Tick()
         {
+            if (CurJob?.expiryInterval > 0 && Find.TickManager.TicksGame - CurJob.startTick >= CurJob.expiryInterval) jobs.StopAll();
             foreach (Gene gene in genes.GenesListForReading.ToList()) if (!Dead) gene.Tick();
             foreach (Hediff hediff in health.hediffSet.hediffs.ToList()) if (!Dead) hediff.PostTick();
             if (!Dead) mindState.mentalStateHandler.CurState?.MentalStateTick(1);
@@ -415,6 +416,7 @@ namespace Verse
     {
         public bool permanent;
         public bool IsPermanent() => permanent;
+        public override void ExposeData() => Scribe_Values.Look(ref permanent, "permanent");
     }
 
     public class HediffSet

@@ -74,6 +74,7 @@ public class JobTests
         Run("eat g v");
         Assert.Equal(120f, Energy("g").energy);
         Assert.Equal(2.5f, Severity("g", Growth));
+        Assert.Contains("error: nothing on the map named v", Run("eat g v"));
         Run("thing meat Meat_Human 5 3 3", "eat g meat", "thing m1 MealSimple 1 3 3 Meat_Human", "eat g m1", "thing m2 MealSimple 1 3 3", "eat g m2");
         Assert.Equal(135f, Energy("g").energy);
         Assert.Equal(10f / 3f, Severity("g", Growth), 3);
@@ -126,8 +127,10 @@ public class JobTests
         Energy("g").energy = 24.9f;
         Assert.Contains("disabled: 시체 정수 부족 (필요: 25)", Run("cast g ZALVEVIK_RageBurst"));
         Energy("g").energy = 25f;
-        Assert.Contains("cast ZALVEVIK_RageBurst", Run("cast g ZALVEVIK_RageBurst"));
-        Assert.Equal(5f, Energy("g").energy);
+        Assert.Contains("cannot cast ZALVEVIK_RageBurst", Run("cast g ZALVEVIK_RageBurst"));
+        Energy("g").energy = 26f;
+        Assert.Contains("cast ZALVEVIK_RageBurst at g", Run("cast g ZALVEVIK_RageBurst"));
+        Assert.Equal(6f, Energy("g").energy);
     }
 
     [Fact]
@@ -137,9 +140,9 @@ public class JobTests
             "injure g right_leg 20 scar", "cut g right_foot", "cut g left_hand", "cut g left_arm");
         Assert.Contains("상처 재생: torso", Run("tick 360"));
         Assert.Contains("상처 재생: head", Run("tick 360"));
-        Assert.Contains("흉터 재생: right leg", Run("tick 360"));
         Assert.DoesNotContain("재생", Run("tick 200", "reload g", "tick 159"));
-        Assert.Contains("부위 재생: left arm", Run("tick 1"));
+        Assert.Contains("흉터 재생: right leg", Run("tick 1"));
+        Assert.Contains("부위 재생: left arm", Run("tick 360"));
         Assert.Contains("부위 재생: right foot", Run("tick 360"));
         Assert.Empty(game.Pawn("g").health.hediffSet.GetMissingPartsCommonAncestors());
     }
@@ -161,6 +164,7 @@ public class JobTests
         Thing metal = Assert.Single(game.map.things, t => t.def.defName == "ZALVEVIK_CorpseMetal");
         Assert.Equal((50, 4, false, 90f), (metal.stackCount, metal.Position.x, game.named["s"].Spawned, Energy("g").energy));
         Assert.Contains("cannot apply", Run("cast g ZALVEVIK_TransCorpseMetal few"));
+        Assert.Contains("50 x ZALVEVIK_CorpseMetal at (4, 0, 4)", Run("things"));
         var effect = game.Pawn("g").abilities.abilities.SelectMany(a => a.comps).OfType<CompAbilityEffect_ZALVEVIK_CorpseEnergyBase>().Last();
         effect.Apply(game.named["few"], default);
         Assert.Contains("강철이 50개 이상 필요합니다.", output.ToString());
@@ -176,6 +180,7 @@ public class JobTests
         Assert.Equal("ZALVEVIK_CorpseDevourer", game.Pawn("c").genes.Xenotype.defName);
         Assert.Equal((1f, 1f, 1), (Severity("c", Growth), Severity("c", Tail), Energy("c").stage));
         Assert.Contains("refused: 이미 이 종족입니다.", Run("use c serum"));
+        Assert.Contains("error: c has no use effect", Run("use c c"));
     }
 
     [Fact]
@@ -238,6 +243,9 @@ public class JobTests
         g.jobs.StopAll();
         Run("tick 120");
         Assert.Equal((JobDefOf.AttackMelee, game.Thing("down"), true), (g.CurJob.def, g.CurJob.targetA.Thing, g.CurJob.killIncappedTarget));
+        game.Pawn("down").Kill(null);
+        Run("tick 2120");
+        Assert.Equal((JobDefOf.Ingest, game.Thing("down")), (g.CurJob.def, g.CurJob.targetA.Thing));
         game.Thing("down").Destroy();
         g.jobs.StopAll();
         Run("tick 120");
