@@ -58,7 +58,7 @@ public class GameSession
             case "thing": // thing <name> <def> <count> <x> <z> [ingredient ...]
                 Thing thing = ThingMaker.MakeThing(DefDatabase<ThingDef>.GetNamed(a[2]));
                 thing.stackCount = int.Parse(a[3]);
-                foreach (string ingredient in a.Skip(6)) thing.TryGetComp<CompIngredients>().ingredients.Add(DefDatabase<ThingDef>.GetNamed(ingredient));
+                foreach (string ingredient in a.Skip(6)) (thing.TryGetComp<CompIngredients>() ?? throw new ArgumentException(a[2] + " takes no ingredients")).ingredients.Add(DefDatabase<ThingDef>.GetNamed(ingredient));
                 named[a[1]] = GenSpawn.Spawn(thing, Cell(a[4], a[5]), map);
                 Console.WriteLine($"{a[1]}: {thing.stackCount} x {thing.def.defName} at {thing.Position}");
                 break;
