@@ -36,7 +36,7 @@ namespace ZALVEVIK
                 reason = "시체 정수 유전자가 없습니다.";
                 return true;
             }
-            if(EnergyGene.energy < Props.cost + 5)
+            if(EnergyGene.energy <= Props.cost + 5)
             {
                 // The required amount shown includes the reserve of 5.
                 reason = $"시체 정수 부족 (필요: {Props.cost+5:0})";

@@ -40,7 +40,7 @@ namespace ZALVEVIK
             {
                 Hediff_Injury toRemove = injuries.First();
                 pawn.health.RemoveHediff(toRemove);
-                MoteMaker.ThrowText(pawn.DrawPos, pawn.Map, "상처 재생: " + toRemove.Part.Label, -1f);
+                if (pawn.Spawned) MoteMaker.ThrowText(pawn.DrawPos, pawn.Map, "상처 재생: " + toRemove.Part.Label, -1f);
                 return;
             }
 
@@ -54,7 +54,7 @@ namespace ZALVEVIK
             {
                 Hediff_Injury toRemove = scars.First();
                 pawn.health.RemoveHediff(toRemove);
-                MoteMaker.ThrowText(pawn.DrawPos, pawn.Map, "흉터 재생: " + toRemove.Part.Label, -1f);
+                if (pawn.Spawned) MoteMaker.ThrowText(pawn.DrawPos, pawn.Map, "흉터 재생: " + toRemove.Part.Label, -1f);
                 return;
             }
 
@@ -69,7 +69,7 @@ namespace ZALVEVIK
                     .First();
 
                 pawn.health.RestorePart(missingPart.Part);
-                MoteMaker.ThrowText(pawn.DrawPos, pawn.Map, "부위 재생: " + missingPart.Part.Label, -1f);
+                if (pawn.Spawned) MoteMaker.ThrowText(pawn.DrawPos, pawn.Map, "부위 재생: " + missingPart.Part.Label, -1f);
                 return;
             }
         }

@@ -12,20 +12,21 @@ namespace ZALVEVIK
     [HarmonyPatch(typeof(Toils_Ingest), nameof(Toils_Ingest.FinalizeIngest))]
     public static class Patch_Ingest_Finalize
     {
-        private static void Postfix(Pawn ingester)
+        private static void Postfix(Pawn ingester, Toil __result)
         {
             Gene_CorpseEnergy Gene_Energy = ingester.genes?.GetFirstGeneOfType<Gene_CorpseEnergy>();
             if (Gene_Energy == null) return;
 
-            // The job and its target are read here because the patched method's result does not
-            // carry the food.
-            Job curJob = ingester.CurJob;
-            if (curJob == null) return;
-
-            Thing food = curJob.GetTarget(TargetIndex.A).Thing;
-            if (food == null) return;
-
-            Gene_Energy.AddConsume(food);
+            // The patched method only builds the finishing toil, so the energy is added when that
+            // toil runs. The job and its target are read then because the toil does not carry the food.
+            var ingest = __result.initAction;
+            __result.initAction = () =>
+            {
+                Job curJob = ingester.CurJob;
+                Thing food = curJob?.GetTarget(TargetIndex.A).Thing;
+                if (food != null) Gene_Energy.AddConsume(food);
+                ingest();
+            };
         }
     }
 }

@@ -2,8 +2,8 @@
  * Runs a frenzy mental state. Every 120 ticks it cancels the pawn's current job unless the pawn is
  * already eating or in melee, then orders the first target found, in this order: the nearest
  * reachable humanlike corpse to eat, a downed humanlike pawn to kill, or a standing humanlike pawn
- * to attack. Each search covers 40 cells. A Harmony postfix runs when ingestion thoughts are
- * computed, and it ends the state once the frenzied pawn eats a humanlike corpse.
+ * to attack. Each search covers 40 cells. A Harmony postfix runs when a thing is eaten, and it
+ * ends the state once the frenzied pawn eats a humanlike corpse.
  */
 using HarmonyLib;
 using RimWorld;
@@ -135,14 +135,14 @@ namespace ZALVEVIK
     }
 
     // 식인충동 해소 Harmony 패치
-    [HarmonyPatch(typeof(FoodUtility), "ThoughtsFromIngesting")]
+    [HarmonyPatch(typeof(Thing), nameof(Thing.Ingested))]
     public static class Patch_CannibalFrenzy_End
     {
         /// <summary>
-        /// __result is never changed. The postfix only uses this call as a signal that ingestion
-        /// happened.
+        /// Thing.Ingested runs only when food is really eaten; the thoughts are also computed when
+        /// food is scored.
         /// </summary>
-        private static void Postfix(Pawn ingester, Thing foodSource, ThingDef foodDef, ref List<FoodUtility.ThoughtFromIngesting> __result)
+        private static void Postfix(Pawn ingester, Thing __instance)
         {
             if (ingester == null) return;
 
@@ -150,7 +150,7 @@ namespace ZALVEVIK
             if (!ingester.InMentalState || ingester.MentalStateDef.defName != "ZALVEVIK_CannibalFrenzy") return;
             // A null RaceProps counts as not humanlike, so only corpses of confirmed humanlike
             // pawns end the frenzy.
-            if (!(foodSource is Corpse c && c.InnerPawn != null && (c.InnerPawn.RaceProps?.Humanlike ?? false))) return;
+            if (!(__instance is Corpse c && c.InnerPawn != null && (c.InnerPawn.RaceProps?.Humanlike ?? false))) return;
 
             // 식인 광란 탈출 처리
             EndFrenzy(ingester);

@@ -44,17 +44,14 @@ namespace RimWorld
 
     public static class Toils_Ingest
     {
-        /// <summary>The toil that ends eating: the ingester gains the food's thoughts and the food is used up.</summary>
+        /// <summary>The toil that ends eating: the food is eaten and the job ends.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static Toil FinalizeIngest(Pawn ingester, TargetIndex ingestibleInd)
         {
             var toil = new Toil();
             toil.initAction = () =>
             {
-                Thing food = ingester.CurJob.GetTarget(ingestibleInd).Thing;
-                foreach (FoodUtility.ThoughtFromIngesting t in FoodUtility.ThoughtsFromIngesting(ingester, food, food.def))
-                    Console.WriteLine($"{ingester.LabelShort} gains thought {t.thought}");
-                food.Destroy();
+                ingester.CurJob.GetTarget(ingestibleInd).Thing.Ingested(ingester, 0f);
                 ingester.jobs.curJob = null;
             };
             return toil;

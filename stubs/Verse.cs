@@ -251,6 +251,15 @@ namespace Verse
             DeSpawn();
         }
 
+        /// <summary>The ingester gains the food's thoughts and the food is used up.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Ingested(Pawn ingester, float nutritionWanted)
+        {
+            foreach (FoodUtility.ThoughtFromIngesting t in FoodUtility.ThoughtsFromIngesting(ingester, this, def))
+                Console.WriteLine($"{ingester.LabelShort} gains thought {t.thought}");
+            Destroy();
+        }
+
         public Thing SplitOff(int count)
         {
             if (count >= stackCount) { DeSpawn(); return this; }

@@ -71,6 +71,9 @@ public class JobTests
         Run("pawn g ZALVEVIK_Goul 1 1", "pawn v Colonist 2 2", "kill v");
         Energy("g").UpdateHediff(2f);
         Energy("g").energy = 100f;
+        game.Pawn("g").jobs.TryTakeOrderedJob(JobMaker.MakeJob(JobDefOf.Ingest, game.Thing("v")));
+        Toils_Ingest.FinalizeIngest(game.Pawn("g"), TargetIndex.A);
+        Assert.Equal(100f, Energy("g").energy);
         Run("eat g v");
         Assert.Equal(120f, Energy("g").energy);
         Assert.Equal(2.5f, Severity("g", Growth));
@@ -127,7 +130,7 @@ public class JobTests
         Energy("g").energy = 24.9f;
         Assert.Contains("disabled: 시체 정수 부족 (필요: 25)", Run("cast g ZALVEVIK_RageBurst"));
         Energy("g").energy = 25f;
-        Assert.Contains("cannot cast ZALVEVIK_RageBurst", Run("cast g ZALVEVIK_RageBurst"));
+        Assert.Contains("disabled: 시체 정수 부족 (필요: 25)", Run("cast g ZALVEVIK_RageBurst"));
         Energy("g").energy = 26f;
         Assert.Contains("cast ZALVEVIK_RageBurst at g", Run("cast g ZALVEVIK_RageBurst"));
         Assert.Equal(6f, Energy("g").energy);
@@ -262,6 +265,7 @@ public class JobTests
         Run("pawn g ZALVEVIK_Goul 1 1", "pawn v Colonist 2 2", "kill v", "thing meat Meat_Human 3 3 3");
         game.Pawn("g").mindState.mentalStateHandler.TryStartMentalState(DefDatabase<MentalStateDef>.GetNamed("ZALVEVIK_CannibalFrenzy"));
         Run("eat g meat");
+        FoodUtility.ThoughtsFromIngesting(game.Pawn("g"), game.Thing("v"), game.Thing("v").def);
         Assert.True(game.Pawn("g").InMentalState);
         Assert.Contains("식인 충동을 해소했습니다.", Run("eat g v"));
         Assert.False(game.Pawn("g").InMentalState);
