@@ -7,12 +7,8 @@
  */
 using HarmonyLib;
 using RimWorld;
-using RimWorld.Planet;
-using System.Collections.Generic;
-using UnityEngine;
 using Verse;
 using Verse.AI;
-using Verse.AI.Group;
 
 namespace ZALVEVIK
 {

@@ -1,4 +1,4 @@
-// Stand-in for the game (namespaces Verse.AI, Verse.AI.Group and Verse's search helpers): jobs,
+// Stand-in for the game (namespaces Verse.AI and Verse's search helpers): jobs,
 // mental states and closest-thing search. Written from the mod's calls; no game code.
 using System;
 using System.Linq;
@@ -104,10 +104,4 @@ namespace Verse.AI
             return true;
         }
     }
-}
-
-namespace Verse.AI.Group
-{
-    /// <summary>Unused by the mod; here so its using line resolves.</summary>
-    public class Lord { }
 }

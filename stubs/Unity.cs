@@ -1,4 +1,4 @@
-// Stand-in for the game's engine (namespace UnityEngine) and for RimWorld.Planet: the value types
+// Stand-in for the game's engine (namespace UnityEngine): the value types
 // and GUI colour the mod's gizmo uses. Written from the mod's calls; no engine code.
 namespace UnityEngine
 {
@@ -28,10 +28,4 @@ namespace UnityEngine
     }
 
     public static class GUI { public static Color color = Color.white; }
-}
-
-namespace RimWorld.Planet
-{
-    /// <summary>Unused by the mod; here so its using line resolves.</summary>
-    public class WorldObject { }
 }
