@@ -33,10 +33,10 @@ namespace ZALVEVIK
             Thing removedSteel = steel.SplitOff(50);
             removedSteel.Destroy(DestroyMode.Vanish);
 
-            Thing CorpseMetal = ThingMaker.MakeThing(ThingDef.Named("ZALVEVIK_CorpseMetal"));
-            CorpseMetal.stackCount = 50;
+            Thing corpseMetal = ThingMaker.MakeThing(ThingDef.Named("ZALVEVIK_CorpseMetal"));
+            corpseMetal.stackCount = 50;
 
-            GenSpawn.Spawn(CorpseMetal,pos, map);
+            GenSpawn.Spawn(corpseMetal,pos, map);
         }
 
         public override bool CanApplyOn(LocalTargetInfo target, LocalTargetInfo dest)

@@ -124,7 +124,7 @@ namespace ZALVEVIK
         /// of the severity, e.g. 2.9 gives 2. A severity below 1 gives stage 0 and an energy cap of
         /// 0.
         /// </summary>
-        public void UpdateHediff(float SeverityV = 0f, bool addition = false)
+        public void UpdateHediff(float severity = 0f, bool addition = false)
         {
             Hediff stageHediff = pawn.health.hediffSet.GetFirstHediffOfDef(HEDIFF_CORPSEENERGY);
             if (stageHediff == null)
@@ -132,8 +132,8 @@ namespace ZALVEVIK
                 stageHediff = pawn.health.AddHediff(HEDIFF_CORPSEENERGY);
             }
             
-            if (addition) stageHediff.Severity += SeverityV;
-            else stageHediff.Severity = SeverityV;
+            if (addition) stageHediff.Severity += severity;
+            else stageHediff.Severity = severity;
             
             this.stage = (int)stageHediff.Severity;
         }

@@ -14,8 +14,8 @@ namespace ZALVEVIK
     {
         private static void Postfix(Pawn ingester, Toil __result)
         {
-            Gene_CorpseEnergy Gene_Energy = ingester.genes?.GetFirstGeneOfType<Gene_CorpseEnergy>();
-            if (Gene_Energy == null) return;
+            Gene_CorpseEnergy gene = ingester.genes?.GetFirstGeneOfType<Gene_CorpseEnergy>();
+            if (gene == null) return;
 
             // The patched method only builds the finishing toil, so the energy is added when that
             // toil runs. The job and its target are read then because the toil does not carry the food.
@@ -24,7 +24,7 @@ namespace ZALVEVIK
             {
                 Job curJob = ingester.CurJob;
                 Thing food = curJob?.GetTarget(TargetIndex.A).Thing;
-                if (food != null) Gene_Energy.AddConsume(food);
+                if (food != null) gene.AddConsume(food);
                 ingest();
             };
         }

@@ -28,10 +28,10 @@ namespace ZALVEVIK
             if (foodSource?.def?.ingestible == null) return;
 
             // True for any food whose type flags include meat, not only raw meat.
-            bool isRawMeat = foodSource.def.ingestible.foodType.HasFlag(FoodTypeFlags.Meat);
+            bool isMeat = foodSource.def.ingestible.foodType.HasFlag(FoodTypeFlags.Meat);
             bool isCorpse = foodSource is Corpse;
 
-            if (!isRawMeat && !isCorpse) return;
+            if (!isMeat && !isCorpse) return;
 
             __result?.RemoveAll(t => 
                 t.thought == ThoughtDefOf.AteRawFood || 

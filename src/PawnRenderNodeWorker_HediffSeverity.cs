@@ -15,8 +15,8 @@ namespace ZALVEVIK
             if (!base.CanDrawNow(node, parms)) return false; // 기본 조건 (기절, 사망 등)
 
             // 1. 폰의 시체 정수 히디프 찾기
-            Hediff myHediff = parms.pawn.health.hediffSet.GetFirstHediffOfDef(HediffDef.Named("ZALVEVIK_CorpseEnergyHediff"));
-            if (myHediff != null)
+            Hediff growthHediff = parms.pawn.health.hediffSet.GetFirstHediffOfDef(HediffDef.Named("ZALVEVIK_CorpseEnergyHediff"));
+            if (growthHediff != null)
             {
                 // 2. 노드 설정(XML)에서 설정한 검사 조건
                 var props = node.Props as PawnRenderNodeProperties_CustomRange;
@@ -25,7 +25,7 @@ namespace ZALVEVIK
                 {
                     // Bands join without overlapping. For example, with nodes of 1–2 and 2–3,
                     // severity 1.9 shows only the first and 2.0 shows only the second.
-                    return myHediff.Severity >= props.minSeverity && myHediff.Severity < props.maxSeverity;
+                    return growthHediff.Severity >= props.minSeverity && growthHediff.Severity < props.maxSeverity;
                 }
             }
             // No growth hediff, or a node without range settings, hides the node.
