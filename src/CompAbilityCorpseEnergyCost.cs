@@ -13,8 +13,7 @@ namespace ZALVEVIK
         {
             get
             {
-                var props = this.props as CompProperties_AbilityCorpseEnergyCost;
-                return props;
+                return this.props as CompProperties_AbilityCorpseEnergyCost;
             }
         }
 

@@ -30,8 +30,7 @@ namespace ZALVEVIK
 
             // Only 50 are taken, and the rest stays in place. For example, a stack of 75 leaves 25
             // steel alongside the 50 new metal.
-            Thing removedSteel = steel.SplitOff(50);
-            removedSteel.Destroy(DestroyMode.Vanish);
+            steel.SplitOff(50).Destroy(DestroyMode.Vanish);
 
             Thing corpseMetal = ThingMaker.MakeThing(ThingDef.Named("ZALVEVIK_CorpseMetal"));
             corpseMetal.stackCount = 50;

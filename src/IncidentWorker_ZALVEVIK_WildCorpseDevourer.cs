@@ -51,7 +51,7 @@ namespace ZALVEVIK
                 letterText,
                 LetterDefOf.NeutralEvent,
                 parms,
-                (LookTargets)pawn);
+                pawn);
 
             return true;
         }

@@ -22,8 +22,7 @@ namespace ZALVEVIK
             var ingest = __result.initAction;
             __result.initAction = () =>
             {
-                Job curJob = ingester.CurJob;
-                Thing food = curJob?.GetTarget(TargetIndex.A).Thing;
+                Thing food = ingester.CurJob?.GetTarget(TargetIndex.A).Thing;
                 if (food != null) gene.AddConsume(food);
                 ingest();
             };
