@@ -10,14 +10,14 @@ using ZALVEVIK;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of ../shared/JOBS.md, through the mod loaded and patched as the example loads it.
-public class JobTests
+// One test a feature of the mod, through the mod loaded and patched as the example loads it.
+public class ModTests
 {
     static readonly GameSession Loaded = GameSession.Load(Program.FindRepoRoot());
     readonly GameSession game = new GameSession();
     readonly StringWriter output = new StringWriter();
 
-    public JobTests()
+    public ModTests()
     {
         _ = Loaded;
         Console.SetOut(output);
@@ -36,7 +36,7 @@ public class JobTests
     const string Growth = "ZALVEVIK_CorpseEnergyHediff", Tail = "ZALVEVIK_Tail_Unified";
 
     [Fact]
-    public void Job1_StartupBindsDefsAndAppliesFourPatches()
+    public void StartupBindsDefsAndAppliesFourPatches()
     {
         Assert.Equal(typeof(Hediff_ExtremeRegen), HediffDef.Named("ZALVEVIK_ExtremeRegen").hediffClass);
         Assert.Equal(typeof(MentalState_CannibalFrenzy), DefDatabase<MentalStateDef>.GetNamed("ZALVEVIK_CannibalFrenzy").stateClass);
@@ -50,7 +50,7 @@ public class JobTests
     [InlineData(300f, 4f, 4f, 300f)]
     [InlineData(200f, 2f, 4f, 200f)]
     [InlineData(199f, 1f, 2.2f, 100f)]
-    public void Job2_GenerationTierByCombatPower(float combatPower, float minGrowth, float maxGrowth, float energy)
+    public void GenerationTierByCombatPower(float combatPower, float minGrowth, float maxGrowth, float energy)
     {
         PawnKindDef goul = PawnKindDef.Named("ZALVEVIK_Goul");
         float before = goul.combatPower;
@@ -66,7 +66,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job3_EatingFeedsTheGeneByFood()
+    public void EatingFeedsTheGeneByFood()
     {
         Run("pawn g ZALVEVIK_Goul 1 1", "pawn v Colonist 2 2", "kill v");
         Energy("g").UpdateHediff(2f);
@@ -88,7 +88,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job4_UpkeepDrainsThenHungerFrenzyAndDeath()
+    public void UpkeepDrainsThenHungerFrenzyAndDeath()
     {
         Run("pawn g ZALVEVIK_Goul 1 1");
         Energy("g").UpdateHediff(2f);
@@ -109,7 +109,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job5_GaugeShowsEnergyOverCapAndHidesForManySelected()
+    public void GaugeShowsEnergyOverCapAndHidesForManySelected()
     {
         Run("pawn g ZALVEVIK_Goul 1 1", "pawn c Colonist 2 2");
         Energy("g").UpdateHediff(2f);
@@ -122,7 +122,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job6_AbilityGateNeedsGeneAndCostPlusFive()
+    public void AbilityGateNeedsGeneAndCostPlusFive()
     {
         Run("pawn g ZALVEVIK_Goul 1 1", "pawn c Colonist 2 2");
         game.Pawn("c").abilities.GainAbility(DefDatabase<AbilityDef>.GetNamed("ZALVEVIK_RageBurst"));
@@ -137,7 +137,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job7_RegenHealsWorstInjuryThenScarThenHighestMissingPartAndKeepsCounter()
+    public void RegenHealsWorstInjuryThenScarThenHighestMissingPartAndKeepsCounter()
     {
         Run("pawn g ZALVEVIK_Goul 1 1", "cast g ZALVEVIK_ExtremeRegen", "injure g head 3", "injure g torso 12",
             "injure g right_leg 20 scar", "cut g right_foot", "cut g left_hand", "cut g left_arm");
@@ -151,7 +151,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job8_RageBurstAddsAndRestartsItsHediff()
+    public void RageBurstAddsAndRestartsItsHediff()
     {
         Run("pawn g ZALVEVIK_Goul 1 1", "cast g ZALVEVIK_RageBurst");
         HediffSet set = game.Pawn("g").health.hediffSet;
@@ -161,7 +161,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job9_CorpseMetalTakesFiftySteelOnItsCell()
+    public void CorpseMetalTakesFiftySteelOnItsCell()
     {
         Run("pawn g ZALVEVIK_Goul 1 1", "thing s Steel 50 4 4", "thing few Steel 49 5 5", "cast g ZALVEVIK_TransCorpseMetal s");
         Thing metal = Assert.Single(game.map.things, t => t.def.defName == "ZALVEVIK_CorpseMetal");
@@ -176,7 +176,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job10_ConversionItemSetsXenotypeOnceOnly()
+    public void ConversionItemSetsXenotypeOnceOnly()
     {
         string said = Run("pawn c Colonist 1 1", "thing serum ZALVEVIK_ConvertXenotypeSerum 1 2 2", "use c serum");
         Assert.Contains("시체 먹는 자(으)로 변이했습니다.", said);
@@ -187,7 +187,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job11_TailMirrorsGrowthEvery500Ticks()
+    public void TailMirrorsGrowthEvery500Ticks()
     {
         Run("pawn g ZALVEVIK_Goul 1 1");
         Energy("g").UpdateHediff(3.5f);
@@ -196,7 +196,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job12_DevourerTraitDropsRawFoodAndCorpseThoughts()
+    public void DevourerTraitDropsRawFoodAndCorpseThoughts()
     {
         Run("pawn g ZALVEVIK_Goul 1 1", "pawn c Colonist 2 2", "pawn v Colonist 3 3", "kill v", "thing meat Meat_Human 1 4 4");
         Thing meat = game.named["meat"], corpse = game.Thing("v");
@@ -207,7 +207,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job13_RenderNodeDrawsInsideItsBand()
+    public void RenderNodeDrawsInsideItsBand()
     {
         Run("pawn g ZALVEVIK_Goul 1 1");
         Energy("g").UpdateHediff(1.99f);
@@ -219,7 +219,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job14_IncidentSpawnsWildGoulAtEdgeUnlessCrowded()
+    public void IncidentSpawnsWildGoulAtEdgeUnlessCrowded()
     {
         Assert.Contains("굶주린 야생인", Run("incident ZALVEVIK_WildCorpseDevourer"));
         Pawn wild = (Pawn)Assert.Single(game.map.things);
@@ -231,7 +231,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job15_FrenzyGoesForCorpseThenDownedThenStandingWithin40()
+    public void FrenzyGoesForCorpseThenDownedThenStandingWithin40()
     {
         Run("pawn g ZALVEVIK_Goul 50 50", "pawn far Colonist 50 91", "pawn up Colonist 50 60", "pawn down Colonist 50 70",
             "injure down torso 40", "pawn dead Colonist 50 80", "kill dead");
@@ -260,7 +260,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job16_FrenzyEndsOnlyOnHumanlikeCorpse()
+    public void FrenzyEndsOnlyOnHumanlikeCorpse()
     {
         Run("pawn g ZALVEVIK_Goul 1 1", "pawn v Colonist 2 2", "kill v", "thing meat Meat_Human 3 3 3");
         game.Pawn("g").mindState.mentalStateHandler.TryStartMentalState(DefDatabase<MentalStateDef>.GetNamed("ZALVEVIK_CannibalFrenzy"));
